@@ -1,0 +1,60 @@
+using System;
+using System.Runtime.InteropServices;
+
+using Tf = TrackIt.Framework.ErrorHandling;
+using Tc = TrackIt.Core.BOM;
+
+namespace TrackIt.Business.COMInterop
+{
+    /// <summary>
+    /// Wraps a help desk solution so COM clients can read its attachments as a plain object array.
+    /// </summary>
+    [ClassInterface(ClassInterfaceType.None)]
+    [Guid("0DDA09A2-7AEA-41FE-86A1-E799542E5E6B")]
+    public class SolutionWrapper : ISolutionWrapper
+    {
+        private Tc.HelpDesk.Solution _solution;
+
+        #region Constructors
+        /// <summary>
+        /// With no solution set, reading AttachmentInfos throws a null reference, which is reported
+        /// as an unknown error.
+        /// </summary>
+        public SolutionWrapper()
+        { }
+
+        public SolutionWrapper(Tc.HelpDesk.Solution solution)
+        {
+            _solution = solution;
+        }
+        #endregion Constructors
+
+        #region Properties
+        public object[] AttachmentInfos
+        {
+            get
+            {
+                // Builds a fresh array of AttachmentInfo objects on every read; changes to the
+                // array do not reach the solution.
+                return TypeUtility.CollectionToObjectArray(_solution.Attachments, delegate(object obj)
+                {
+                    // Each attachment must be a BaseAttachment; any other item fails the cast and
+                    // the client gets the unknown error code.
+                    Tc.Common.BaseAttachment attachment = (Tc.Common.BaseAttachment)obj;
+                    AttachmentInfo attachmentInfo = new AttachmentInfo(attachment.Name, attachment.Size);
+
+                    return attachmentInfo;
+                });
+            }
+        }
+
+        public Tc.HelpDesk.Solution Solution
+        {
+            get
+            {
+                return _solution;
+            }
+        }
+        #endregion Properties
+    }
+}
