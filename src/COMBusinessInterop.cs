@@ -1651,12 +1651,12 @@ namespace TrackIt.Business.COMInterop
                     {
                         ResolutionWorkOrderNote resolutionWorkOrderNote = null;
 
-                        // The work order is loaded, locked, inside this branch, where the
-                        // resolution note is created.
+                        // The work order is loaded, locked, whether or not a resolution note is
+                        // given.
+                        workOrder = GetWorkOrder(dbSession, workOrderId, true);
+
                         if (resolutionNoteText != null && resolutionNoteText.Trim() != string.Empty)
                         {
-                            workOrder = GetWorkOrder(dbSession, workOrderId, true);
-
                             resolutionWorkOrderNote = new ResolutionWorkOrderNote(_clientSession.PrincipalName);
                             resolutionWorkOrderNote.Text = resolutionNoteText;
                         }

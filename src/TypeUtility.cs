@@ -30,7 +30,7 @@ namespace TrackIt.Business.COMInterop
         /// <param name="collection">Collection to convert</param>
         /// <param name="convertToInfoObjectDelegate">Method to call to convert the object</param>
         /// <returns>Collection of info objects</returns>
-        public static object[] CollectionToObjectArray(ICollection collection, ConvertToInfoObjectDelegate convertToInfoObjectDelegate)
+        public static object[] CollectionToObjectArray(this ICollection collection, ConvertToInfoObjectDelegate convertToInfoObjectDelegate)
         {
             // A null collection gives a null array, not an empty one; an empty collection gives a
             // zero-length array.
@@ -73,7 +73,7 @@ namespace TrackIt.Business.COMInterop
         /// <typeparam name="T">This type must be a value type that Nullable supports: DateTime, int or double</typeparam>
         /// <param name="nullableValue">This is the nullable object</param>
         /// <returns>A non-null object that is the type T</returns>
-        public static T NullableToValue<T>(Nullable<T> nullableValue) where T : struct
+        public static T NullableToValue<T>(this Nullable<T> nullableValue) where T : struct
         {
             // For a type other than DateTime, int or double, GetNullValueForType returns null and
             // the unboxing cast throws.
@@ -100,7 +100,7 @@ namespace TrackIt.Business.COMInterop
         /// <typeparam name="T">This type must be a value type that Nullable supports: DateTime, int or double</typeparam>
         /// <param name="value">This is the value type object</param>
         /// <returns>A Nullable of type T.</returns>
-        public static Nullable<T> ValueToNullable<T>(T value) where T : struct, IComparable
+        public static Nullable<T> ValueToNullable<T>(this T value) where T : struct, IComparable
         {
             // Comparison uses Equals against the boxed placeholder, so for an unsupported T no
             // value matches and the result always has a value.
@@ -143,19 +143,19 @@ namespace TrackIt.Business.COMInterop
         #endregion
 
         #region Null Checking
-        public static bool IsIntegerNull(int value)
+        public static bool IsIntegerNull(this int value)
         {
             return value == NullInteger;
         }
 
-        public static bool IsDoubleNull(double value)
+        public static bool IsDoubleNull(this double value)
         {
             // Exact equality is valid here because the placeholder is a constant, not the result
             // of arithmetic.
             return value == NullDouble;
         }
 
-        public static bool IsDateTimeNull(DateTime value)
+        public static bool IsDateTimeNull(this DateTime value)
         {
             return value == NullDateTime;
         }

@@ -744,7 +744,7 @@ namespace TrackIt.Business.COMInterop
         { 
             get 
             {
-                return new DateTime?((DateTime)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][0].Value).NullableToValue<DateTime>();
+                return ((DateTime?)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][0].Value).NullableToValue<DateTime>();
             }
             set
             {
@@ -759,7 +759,7 @@ namespace TrackIt.Business.COMInterop
         {
             get
             {
-                return new DateTime?((DateTime)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][1].Value).NullableToValue<DateTime>();
+                return ((DateTime?)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][1].Value).NullableToValue<DateTime>();
             }
             set
             {
@@ -774,7 +774,7 @@ namespace TrackIt.Business.COMInterop
         {
             get
             {
-                return new DateTime?((DateTime)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][2].Value).NullableToValue<DateTime>();
+                return ((DateTime?)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][2].Value).NullableToValue<DateTime>();
             }
             set
             {
@@ -790,7 +790,7 @@ namespace TrackIt.Business.COMInterop
         {
             get
             {
-                return new DateTime?((DateTime)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][3].Value).NullableToValue<DateTime>();
+                return ((DateTime?)_workOrder.UserDefinedFields[UserDefinedFieldType.DateTime][3].Value).NullableToValue<DateTime>();
             }
             set
             {
@@ -806,7 +806,7 @@ namespace TrackIt.Business.COMInterop
         { 
             get 
             {
-                return new double?((double)_workOrder.UserDefinedFields[UserDefinedFieldType.Double][0].Value).NullableToValue<double>();
+                return ((double?)_workOrder.UserDefinedFields[UserDefinedFieldType.Double][0].Value).NullableToValue<double>();
             }
             set
             {
@@ -822,7 +822,7 @@ namespace TrackIt.Business.COMInterop
         {
             get
             { 
-                return new int?((int)_workOrder.UserDefinedFields[UserDefinedFieldType.Integer][0].Value).NullableToValue<int>();
+                return ((int?)_workOrder.UserDefinedFields[UserDefinedFieldType.Integer][0].Value).NullableToValue<int>();
             }
             set
             {
