@@ -59,7 +59,7 @@ namespace TrackIt.Core.FileStorage
                 {
                     Directory.Delete(fullPath, true);
                 }
-                else
+                else if (File.Exists(fullPath))
                 {
                     File.Delete(fullPath);
                 }
