@@ -364,22 +364,8 @@ namespace TrackIt.Business.HelpDesk
             PersistWorkOrder(dbSession, incident);
             dbSession.SaveChanges();
 
-            foreach (Attachment attachment in message.Attachments)
-            {
-                AddWorkOrderAttachment(dbSession, incident.Id, attachment.FileName, new FileContent(attachment.FileData));
-                incident.Attachments.Add(new WorkOrderAttachment
-                {
-                    Name = attachment.FileName,
-                    Size = attachment.FileData.Length,
-                    CreatedBy = principalName,
-                    CreationDate = DateTime.Now,
-                    LastModifiedBy = principalName,
-                    LastModifiedDate = DateTime.Now
-                });
-            }
-
-            PersistWorkOrder(dbSession, incident);
-
+            // The status message is queued before any file is written, so a refused one leaves
+            // no file behind.
             string cultureName = dbSession.Credentials.CultureName;
             StringBuilder status = new StringBuilder();
 
@@ -396,6 +382,22 @@ namespace TrackIt.Business.HelpDesk
                        message.FromAddress.Address,
                        String.Format(LocalizedStrings.GetString("EmailRequestSubject", cultureName), message.Subject),
                        HtmlDecorator.WrapInHtml(status.ToString()));
+
+            foreach (Attachment attachment in message.Attachments)
+            {
+                AddWorkOrderAttachment(dbSession, incident.Id, attachment.FileName, new FileContent(attachment.FileData));
+                incident.Attachments.Add(new WorkOrderAttachment
+                {
+                    Name = attachment.FileName,
+                    Size = attachment.FileData.Length,
+                    CreatedBy = principalName,
+                    CreationDate = DateTime.Now,
+                    LastModifiedBy = principalName,
+                    LastModifiedDate = DateTime.Now
+                });
+            }
+
+            PersistWorkOrder(dbSession, incident);
         }
 
         /// <summary>
