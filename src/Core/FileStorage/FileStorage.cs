@@ -73,9 +73,21 @@ namespace TrackIt.Core.FileStorage
         {
         }
 
+        /// <summary>
+        /// Returns the full path of a file of the repository; a path that leads out of the
+        /// repository folder is refused.
+        /// </summary>
         private static string GetFullPath(string repository, string path)
         {
-            return Path.Combine(RampComponentConfiguration.GetSetting(FileStorageDirectorySettingKey), repository, path);
+            string repositoryFolder = Path.GetFullPath(Path.Combine(RampComponentConfiguration.GetSetting(FileStorageDirectorySettingKey), repository)) + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(Path.Combine(repositoryFolder, path));
+
+            if (!fullPath.StartsWith(repositoryFolder, StringComparison.Ordinal))
+            {
+                throw new ArgumentException("The path leads out of the repository.", nameof(path));
+            }
+
+            return fullPath;
         }
 
         #endregion

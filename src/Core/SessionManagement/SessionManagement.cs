@@ -17,7 +17,7 @@ namespace TrackIt.Core.SessionManagement
         #region Fields
 
         private const string TechnicianQuery = "SELECT Name, FullName, Password, CultureName FROM Technician WHERE Name = @p0";
-        private const string UserQuery = "SELECT Name, Name AS FullName, Password, CultureName FROM Users WHERE WindowsAccount = @p0";
+        private const string UserQuery = "SELECT WindowsAccount AS Name, Name AS FullName, Password, CultureName FROM Users WHERE WindowsAccount = @p0";
         private const string IntegrationAccountQuery = "SELECT LoginName AS Name, LoginName AS FullName, Password, NULL AS CultureName FROM IntegrationAccount WHERE LoginName = @p0";
 
         #endregion
