@@ -369,11 +369,13 @@ namespace TrackIt.Business.HelpDesk
             string cultureName = dbSession.Credentials.CultureName;
             StringBuilder status = new StringBuilder();
 
+            string lineFormat = "<b>{0}:</b> {1}<br/>";
+
             status.AppendFormat("<p style=\"{0}\">", StatusMessageStyle);
-            AppendLabelledLine(status, "<b>{0}:</b> {1}<br/>", cultureName, "EmailRequestStatusLabel", String.Format(LocalizedStrings.GetString("EmailRequestStatus", cultureName), incident.Id));
-            AppendLabelledLine(status, "<b>{0}:</b> {1}<br/>", cultureName, "EmailRequestType", incident.Type?.Name);
-            AppendLabelledLine(status, "<b>{0}:</b> {1}<br/>", cultureName, "EmailRequestCategory", incident.Category?.Name);
-            AppendLabelledLine(status, "<b>{0}:</b> {1}<br/>", cultureName, "EmailRequestRequestor", incident.Requestor.Name);
+            AppendLabelledLine(status, lineFormat, cultureName, "EmailRequestStatusLabel", String.Format(LocalizedStrings.GetString("EmailRequestStatus", cultureName), incident.Id));
+            AppendLabelledLine(status, lineFormat, cultureName, "EmailRequestType", incident.Type?.Name);
+            AppendLabelledLine(status, lineFormat, cultureName, "EmailRequestCategory", incident.Category?.Name);
+            AppendLabelledLine(status, lineFormat, cultureName, "EmailRequestRequestor", incident.Requestor.Name);
             AppendLabelledLine(status, "<b>{0}:</b> {1}", cultureName, "EmailRequestTechnician", incident.AssignedTechnician?.Name);
             status.Append("</p><hr />").Append(message.Body);
 
