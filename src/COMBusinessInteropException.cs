@@ -41,11 +41,21 @@ namespace TrackIt.Business.COMInterop
         protected COMBusinessInteropException(SerializationInfo info,
             StreamingContext context)
             : base(info, context)
-        { }
+        {
+            _message = info.GetString("_message");
+        }
 
         /// <summary>
-        /// Message is rebuilt only by the two public constructors; an instance restored through the
-        /// serialization constructor leaves _message unset.
+        /// Saves the code-first message with the exception's other data.
+        /// </summary>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("_message", _message);
+        }
+
+        /// <summary>
+        /// The error code and text, as one string split by ErrorInfo.COMErrorMessageSeparator.
         /// </summary>
         public override string Message
         {
