@@ -44,7 +44,7 @@ using LoggingConfiguration = TrackIt.Utility.Common.Logging.LoggingConfiguration
 namespace TrackIt.Business.COMInterop
 {
     /// <summary>
-    /// Provides COM access to business layer methods->
+    /// Provides COM access to business layer methods.
     /// </summary>
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("FC0F47F1-BCC9-4959-ABCC-00A40D70F398")]
@@ -264,7 +264,7 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Closes the client session->
+        /// Closes the client session.
         /// </summary>
         public void CloseClientSession()
         {
@@ -288,7 +288,7 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Creates a work order and attaches it to the session->
+        /// Creates a work order and attaches it to the session.
         /// </summary>
         /// <returns>An integer identifying the id of the work order that was created.</returns>
         public int CreateWorkOrder(IWorkOrderWrapper workOrderWrapper,
@@ -465,7 +465,7 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Gets a work order from data storage->
+        /// Gets a work order from data storage.
         /// </summary>
         /// <returns>A work order wrapper that wraps a TrackIt.Core.BOM.HelpDesk.WorkOrder object.</returns>
         public IWorkOrderWrapper GetWorkOrder(int workOrderId, bool lockWorkOrder)
@@ -503,7 +503,7 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Updates the work order->
+        /// Updates the work order.
         /// </summary>
         public void UpdateWorkOrder(IWorkOrderWrapper workOrderWrapper)
         {
@@ -533,11 +533,11 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Closes the assignment state workorder, optionally associating a resolution note with the workorder action->
+        /// Closes the assignment state workorder, optionally associating a resolution note with the workorder action.
         /// </summary>
-        /// <param name="workOrderId">The workout id->  This value cannot be '-1'.</param>
-        /// <param name="resolutionNoteText">The resolution note text->  This value may be '-1' or '--Select--', but may not be the empty string.  It is fine for this value to not be specified (ie. 'default' VB.net).</param>
-        /// <param name="closeParent">Whether the workorder's parent should also be closed->  This value is ignored if the workorder is an Incident.  It is also ignored if the assignment has no parent--VERY IMPORTANT--this is so the mainframe can always pass true.</param>
+        /// <param name="workOrderId">The workorder id.  This value cannot be '-1'.</param>
+        /// <param name="resolutionNoteText">The resolution note text.  This value may be '-1' or '--Select--', but may not be the empty string.  It is fine for this value to not be specified (ie. 'default' VB.net).</param>
+        /// <param name="closeParent">Whether the workorder's parent should also be closed.  This value is ignored if the workorder is an Incident.  It is also ignored if the assignment has no parent--VERY IMPORTANT--this is so the mainframe can always pass true.</param>
         public void CloseAssignment(int workOrderId, string resolutionNoteText, bool closeParent)
         {
             // closeParent is passed through unchanged. Whether it is applied is decided by
@@ -546,10 +546,10 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Closes the incident state workorder, optionally associating a resolution note with the workorder action->
+        /// Closes the incident state workorder, optionally associating a resolution note with the workorder action.
         /// </summary>
-        /// <param name="workOrderId">The workout id->  This value cannot be '-1'.</param>
-        /// <param name="resolutionNoteText">The resolution note text->  This value may be '-1' or '--Select--', but may not be the empty string.  It is fine for this value to not be specified (ie. 'default' VB.net).</param>
+        /// <param name="workOrderId">The workorder id.  This value cannot be '-1'.</param>
+        /// <param name="resolutionNoteText">The resolution note text.  This value may be '-1' or '--Select--', but may not be the empty string.  It is fine for this value to not be specified (ie. 'default' VB.net).</param>
         public void CloseIncident(int workOrderId, string resolutionNoteText)
         {
             // Incidents have no parent to close, so false is always passed.
@@ -557,11 +557,11 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Adds an issue description note to the workorder->
+        /// Adds an issue description note to the workorder.
         /// </summary>
         /// <param name="workOrderId">A workorder id.</param>
         /// <param name="text">The note text.</param>
-        /// <param name="isPrivate">Whether the note is private or not (a private note is for technicians only->)</param>
+        /// <param name="isPrivate">Whether the note is private or not (a private note is for technicians only.)</param>
         public void AddIssueDescriptionWorkOrderNote(int workOrderId, string text, bool isPrivate)
         {
             // The COM-visible overloads always lock the work order while the note is added. A lock
@@ -570,18 +570,18 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Adds a technician workorder note to the workorder->
+        /// Adds a technician workorder note to the workorder.
         /// </summary>
         /// <param name="workOrderId">A workorder id.</param>
         /// <param name="text">The note text.</param>
-        /// <param name="isPrivate">Whether the note is private or not (a private note is for technicians only->)</param>
+        /// <param name="isPrivate">Whether the note is private or not (a private note is for technicians only.)</param>
         public void AddTechnicianWorkOrderNote(int workOrderId, string text, bool isPrivate)
         {
             AddTechnicianWorkOrderNote(workOrderId, text, isPrivate, true);
         }
 
         /// <summary>
-        /// Adds a resolution note to the workorder->
+        /// Adds a resolution note to the workorder.
         /// </summary>
         /// <param name="workOrderId">A workorder id.</param>
         /// <param name="text">The note text.</param>
@@ -595,7 +595,7 @@ namespace TrackIt.Business.COMInterop
         /// </summary>
         /// <param name="workOrderId">A workorder id.</param>
         /// <param name="attachmentName">The attachment name.  When downloaded, this is the file name.</param>
-        /// <param name="attachment">The attachment data->  This MUST be an object array of bytes.  The data type in TrackIt is 'byte[]'.</param>
+        /// <param name="attachment">The attachment data.  This MUST be an object array of bytes.  The data type in TrackIt is 'byte[]'.</param>
         public void AddWorkOrderAttachment(int workOrderId, string attachmentName, object attachment)
         {
             AddWorkOrderAttachment(workOrderId, attachmentName, attachment, true);
@@ -606,7 +606,7 @@ namespace TrackIt.Business.COMInterop
         /// </summary>
         /// <param name="workOrderId">A workorder id.</param>
         /// <param name="attachmentName">The attachment name.</param>
-        /// <returns>The attachment data->  This is an object array of bytes.</returns>
+        /// <returns>The attachment data.  This is an object array of bytes.</returns>
         public object GetWorkOrderAttachment(int workOrderId, string attachmentName)
         {
             // The session is opened before the try block, so CleanUp in the finally block always
@@ -741,7 +741,7 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Sends the e-mail.  VERY IMPORTANT: The return value is the Notification->Message Id that can be used to query for the status of the message->  GET THIS VALUE.
+        /// Sends the e-mail.  VERY IMPORTANT: The return value is the Notification.Message Id that can be used to query for the status of the message.  GET THIS VALUE.
         /// </summary>
         public int SendEmail(string fromAddress,
                              string toAddress,
@@ -781,8 +781,8 @@ namespace TrackIt.Business.COMInterop
         }
 
         /// <summary>
-        /// Processes an email request message, by setting the FromAddress/ToAddress/Subject/Body and populating (conditionally) the attachment->  This method will embeded the
-        /// wrapped body (ie. the entire body wrapped in the html->body tags) into the TOP of the original body tag, followed by the status message->  For example:
+        /// Processes an email request message, by setting the FromAddress/ToAddress/Subject/Body and populating (conditionally) the attachment.  This method will embeded the
+        /// wrapped body (ie. the entire body wrapped in the html->body tags) into the TOP of the original body tag, followed by the status message.  For example:
         /// 
         /// &lt;html&gt;
         ///     &lt;body&gt;
@@ -894,7 +894,7 @@ namespace TrackIt.Business.COMInterop
                                     }
                                 }
 
-                                // push this message through the ExecuteEmailRequest policy->
+                                // push this message through the ExecuteEmailRequest policy.
                                 helpDesk.ExecuteEmailRequestPolicy(dbSession, message);
 
                                 // save
@@ -1278,7 +1278,7 @@ namespace TrackIt.Business.COMInterop
                             }
                         }
 
-                        // push this message through the ExecuteEmailRequest policy->
+                        // push this message through the ExecuteEmailRequest policy.
                         result = helpDesk.BuildLocalizedEmailSummary(dbSession, message);
                     }
                 }
@@ -1846,7 +1846,7 @@ namespace TrackIt.Business.COMInterop
             {
                 List<string> parameters = new List<string>();
 
-                // if any parameters were specified add them to the collection->
+                // if any parameters were specified add them to the collection.
                 if (hasMessageParameters)
                 {
                     foreach (object parameter in arrMessageParameters)
@@ -1976,7 +1976,7 @@ namespace TrackIt.Business.COMInterop
                             }
                         }
 
-                        // push this message through the ExecuteEmailRequest policy->
+                        // push this message through the ExecuteEmailRequest policy.
                         result = helpDesk.BuildLocalizedEmailSummary(dbSession, message);
                     }
                 }
@@ -2071,7 +2071,7 @@ namespace TrackIt.Business.COMInterop
                                     }
                                 }
 
-                                // push this message through the ExecuteEmailRequest policy->
+                                // push this message through the ExecuteEmailRequest policy.
                                 helpDesk.ExecuteEmailRequestPolicy(dbSession, message);
 
                                 // save
