@@ -1800,8 +1800,7 @@ namespace TrackIt.Business.COMInterop
 
         private bool IsImpersonationLoginNameDefined(string impersonationLoginName)
         {
-            bool isImpersonationLoginNameDefined = (impersonationLoginName != null && impersonationLoginName.Trim() != string.Empty);
-            return isImpersonationLoginNameDefined;
+            return impersonationLoginName != null && impersonationLoginName.Trim() != string.Empty;
         }
 
         private void AddAttachment(DBSession dbSession, Message message, string attachmentName, object attachment)
@@ -1905,9 +1904,8 @@ namespace TrackIt.Business.COMInterop
             else if (!string.IsNullOrEmpty(toAddress))
             {
                 string[] addresses = toAddress.Split(AddressSeparator);
-                foreach (var a in addresses)
+                foreach (var address in addresses)
                 {
-                    var address = a;
                     // With no display names, each address doubles as its own display name.
                     message.ToAddresses.Add(new ToAddress(address.Trim(), address.Trim()));
                 }
@@ -1915,9 +1913,8 @@ namespace TrackIt.Business.COMInterop
             else if (!string.IsNullOrEmpty(toDisplayName))
             {
                 string[] names = toDisplayName.Split(AddressSeparator);
-                foreach (var n in names)
+                foreach (var name in names)
                 {
-                    var name = n;
                     // With names only, each name is used as both address and display name.
                     message.ToAddresses.Add(new ToAddress(name.Trim(), name.Trim()));
                 }
@@ -2252,12 +2249,7 @@ namespace TrackIt.Business.COMInterop
 
             // The sender is valid when either enabled check matches. With both flags false, the
             // result is always false.
-            if (!isValidTechnicianSender)
-            {
-                return isValidRequestorSender;
-            }
-
-            return true;            
+            return isValidTechnicianSender || isValidRequestorSender;
         }
 
         /// <summary>
@@ -2286,9 +2278,8 @@ namespace TrackIt.Business.COMInterop
             else if (!string.IsNullOrEmpty(ccAddress))
             {
                 string[] addresses = ccAddress.Split(AddressSeparator);
-                foreach (var a in addresses)
+                foreach (var address in addresses)
                 {
-                    var address = a;
                     message.CcAddresses.Add(new CcAddress(address.Trim(), address.Trim()));
                 }
             }
@@ -2296,9 +2287,8 @@ namespace TrackIt.Business.COMInterop
             else if (!string.IsNullOrEmpty(ccDisplayName))
             {
                 string[] names = ccDisplayName.Split(AddressSeparator);
-                foreach (var n in names)
+                foreach (var name in names)
                 {
-                    var name = n;
                     message.CcAddresses.Add(new CcAddress(name.Trim(), name.Trim()));
                 }
             }
@@ -2308,26 +2298,26 @@ namespace TrackIt.Business.COMInterop
         private void AddCcAddressesToWorkOrder(string ccAddresses, WorkOrder workOrder)
         {
             string[] addresses = ccAddresses.Split(AddressSeparator);
-            string[] exisitingAddresses;
+            string[] existingAddresses;
             if (!string.IsNullOrEmpty(workOrder.NotificationCcAddress))
             {
-                exisitingAddresses = workOrder.NotificationCcAddress.Split(AddressSeparator);
+                existingAddresses = workOrder.NotificationCcAddress.Split(AddressSeparator);
             }
             else
             {
                 // A single empty entry lets Union run unchanged. Empty entries are skipped in the
                 // loop below.
-                exisitingAddresses = new string[] { "" };
+                existingAddresses = new string[] { "" };
             }
             
             string newAddress = string.Empty;
 
-            // Add all distinct values of addresses and exisitingAddresses into one string
-            IEnumerable<string> q = addresses.Union(exisitingAddresses);
-            foreach (var a in q)
+            // Add all distinct values of addresses and existingAddresses into one string
+            IEnumerable<string> distinctAddresses = addresses.Union(existingAddresses);
+            foreach (var address in distinctAddresses)
             {
                 // Check that this new address is not an empty string
-                if (string.IsNullOrEmpty(a))
+                if (string.IsNullOrEmpty(address))
                 {
                     continue;
                 }
@@ -2337,7 +2327,7 @@ namespace TrackIt.Business.COMInterop
                 {
                     newAddress = newAddress + AddressSeparator;
                 }
-                newAddress = newAddress + a;
+                newAddress = newAddress + address;
             }
 
             // Set the notificationAddress to the new one
