@@ -52,14 +52,14 @@ namespace TrackIt.Business.COMInterop
         {
             get
             {
-                string Token = null;
+                string token = null;
 
                 if (_clientSession != null && _clientSession.ClientCredentials != null)
                 {
-                    Token = _clientSession.ClientCredentials.Token;
+                    token = _clientSession.ClientCredentials.Token;
                 }
 
-                return Token;
+                return token;
             }
         }
 
@@ -71,13 +71,9 @@ namespace TrackIt.Business.COMInterop
         {
             get
             {
-                DataAccessConfigurationManager DataAccessConfigurationManager = DataAccess.ConfigurationManager;
-
-                string Result = DataAccessConfigurationManager.
-                                    ConnectionInformationConfiguration.
-                                    Default.ConnectionString;
-
-                return Result;
+                return DataAccess.ConfigurationManager.
+                           ConnectionInformationConfiguration.
+                           Default.ConnectionString;
             }
         }
 

@@ -77,9 +77,8 @@ namespace TrackIt.Business.COMInterop
         {
             // For a type other than DateTime, int or double, GetNullValueForType returns null and
             // the unboxing cast throws.
-            T result;      
+            T result;
 
-            result = default(T);
             if (nullableValue.HasValue)
             {
                 result = nullableValue.Value;

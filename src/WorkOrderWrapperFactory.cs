@@ -70,10 +70,8 @@ namespace TrackIt.Business.COMInterop
             try
             {
                 DBSession dbSession = DBSession.OpenNew(this._credentials);
-                // The false argument is passed through to WorkOrderWrapper unchanged; its meaning
-                // lies in that class.
-                IWorkOrderWrapper workOrderWrapper = new WorkOrderWrapper(dbSession, workOrder, false);
-                return workOrderWrapper;     
+                // A new work order is not attached to the session until CreateWorkOrder persists it.
+                return new WorkOrderWrapper(dbSession, workOrder, false);
             }
             catch (Exception ex)
             {
