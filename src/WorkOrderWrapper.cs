@@ -49,7 +49,7 @@ namespace TrackIt.Business.COMInterop
         }
         #endregion
 
-        #region IWorkOrderWrapper>Members
+        #region IWorkOrderWrapper Members
 
         #region General WorkOrder members
 
@@ -96,7 +96,9 @@ namespace TrackIt.Business.COMInterop
         {
             get
             {
-                int value = int.MinValue;
+                // Errors from reading the user id go to the shared exception handlers. If those
+                // return, the sentinel value is returned.
+                int value = TypeUtility.NullInteger;
 
                 try
                 {
@@ -240,6 +242,8 @@ namespace TrackIt.Business.COMInterop
             }
             set
             {
+                // Replaces the whole DepartmentInfo with one built from the name alone; any other
+                // department data on the line item is not carried over.
                 _workOrder.Invoice.LineItems[0].Department = new DepartmentInfo(value);
             }
         }
@@ -298,7 +302,7 @@ namespace TrackIt.Business.COMInterop
         /// <value>The id of the Status.</value>
         public int StatusId
         {
-            get { return new int?(_workOrder.Status.Id).NullableToValue<int>(); }
+            get { return _workOrder.Status.Id; }
             set
             {
                 SetStatus(value.ValueToNullable<int>());
@@ -1066,8 +1070,8 @@ namespace TrackIt.Business.COMInterop
                 // the AttachmentInfo given to COM clients.
                 return _workOrder.Attachments.CollectionToObjectArray(delegate(object obj) 
                 {
-                    BaseAttachment myObj = (BaseAttachment)obj;
-                    AttachmentInfo attachmentInfo = new AttachmentInfo(myObj.Name, myObj.Size);
+                    BaseAttachment attachment = (BaseAttachment)obj;
+                    AttachmentInfo attachmentInfo = new AttachmentInfo(attachment.Name, attachment.Size);
 
                     return attachmentInfo;
                 }); 
@@ -1109,8 +1113,6 @@ namespace TrackIt.Business.COMInterop
         /// <value>The work order.</value>
         public WorkOrder WorkOrder
         {
-            // Errors from reading the user id go to the shared exception handlers. If those
-            // return, the sentinel value is returned.
             get { return _workOrder; }
         }
 
@@ -1157,13 +1159,13 @@ namespace TrackIt.Business.COMInterop
 
         public int GetNullInteger()
         {
-            // int.MinValue is the same value RequestorId returns when no requestor user is set.
-            return int.MinValue;
+            // The same value RequestorId returns when no requestor user is set.
+            return TypeUtility.NullInteger;
         }
 
         public double GetNullDouble()
         {
-            return double.MinValue;
+            return TypeUtility.NullDouble;
         }
 
         public DateTime GetNullDateTime()
@@ -1236,7 +1238,7 @@ namespace TrackIt.Business.COMInterop
                     if (requestorId.HasValue == false)
                     {
                         // A null id only unlinks the user; the other requestor details stay in
-                        // place. The RequestorId getter then returns int.MinValue.
+                        // place. The RequestorId getter then returns TypeUtility.NullInteger.
                         _workOrder.Requestor.User = null;
                     }
                     //if has id, get user and associate to workorder requestor
@@ -1264,9 +1266,7 @@ namespace TrackIt.Business.COMInterop
 
         private bool IsRequestorUserDefined()
         {
-            bool result = _workOrder != null && _workOrder.Requestor != null && _workOrder.Requestor.User != null;
-
-            return result;
+            return _workOrder != null && _workOrder.Requestor != null && _workOrder.Requestor.User != null;
         }
 
         private object ConvertNoteToNoteInfo(Object obj)
@@ -1278,8 +1278,6 @@ namespace TrackIt.Business.COMInterop
             // A note with no category gets a null category text instead of failing.
             if (item.Category != null)
             {
-                // Replaces the whole DepartmentInfo with one built from the name alone; any other
-                // department data on the line item is not carried over.
                 categoryText = item.Category.LocalizedDescription;
             }
             NoteInfo noteInfo = new NoteInfo(categoryText, item.CreatedBy, item.CreatedDate, item.IsPrivate, item.LastModifiedBy, item.LastModifiedDate, item.Text);
