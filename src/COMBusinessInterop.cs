@@ -1445,8 +1445,8 @@ namespace TrackIt.Business.COMInterop
         {
             string assemblyName = args.Name.Substring(0, args.Name.IndexOf(','));
             string executingPath = Assembly.GetExecutingAssembly().Location;
-            string path = System.IO.Path.GetDirectoryName(executingPath);
-            string assemblyFullPath = System.IO.Path.Combine(path, assemblyName + ".dll");
+            string path = Path.GetDirectoryName(executingPath);
+            string assemblyFullPath = Path.Combine(path, assemblyName + ".dll");
 
             try
             {

@@ -16,7 +16,7 @@ namespace TrackIt.Business.COMInterop
     public class COMBusinessInteropException : Exception
     {
         /// <summary>
-        /// Construct a new instance of a buiness exception with the given error code and message parameters.
+        /// Construct a new instance of a business exception with the given error code and message parameters.
         /// </summary>
         public COMBusinessInteropException(ErrorCode errorCode, params object[] parameters)
         {

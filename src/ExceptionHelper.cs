@@ -40,7 +40,7 @@ namespace TrackIt.Business.COMInterop
         public static void HandleInitializationException(Exception ex)
         {
             // Write the exception to a known log file location
-            string initializationLogLocation = System.IO.Path.Combine(Path.GetTempPath(), InitializationErrorLogFile);
+            string initializationLogLocation = Path.Combine(Path.GetTempPath(), InitializationErrorLogFile);
             // CreateText overwrites the file, so only the most recent initialization failure is
             // kept in the temp folder.
             using(StreamWriter writer = File.CreateText(initializationLogLocation))

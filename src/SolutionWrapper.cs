@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Tf = TrackIt.Framework.ErrorHandling;
-using Tc = TrackIt.Core.BOM;
+using TrackIt.Core.BOM.Common;
+using TrackIt.Core.BOM.HelpDesk;
 
 namespace TrackIt.Business.COMInterop
 {
@@ -13,7 +13,7 @@ namespace TrackIt.Business.COMInterop
     [Guid("0DDA09A2-7AEA-41FE-86A1-E799542E5E6B")]
     public class SolutionWrapper : ISolutionWrapper
     {
-        private Tc.HelpDesk.Solution _solution;
+        private Solution _solution;
 
         #region Constructors
         /// <summary>
@@ -23,7 +23,7 @@ namespace TrackIt.Business.COMInterop
         public SolutionWrapper()
         { }
 
-        public SolutionWrapper(Tc.HelpDesk.Solution solution)
+        public SolutionWrapper(Solution solution)
         {
             _solution = solution;
         }
@@ -40,7 +40,7 @@ namespace TrackIt.Business.COMInterop
                 {
                     // Each attachment must be a BaseAttachment; any other item fails the cast and
                     // the client gets the unknown error code.
-                    Tc.Common.BaseAttachment attachment = (Tc.Common.BaseAttachment)obj;
+                    BaseAttachment attachment = (BaseAttachment)obj;
                     AttachmentInfo attachmentInfo = new AttachmentInfo(attachment.Name, attachment.Size);
 
                     return attachmentInfo;
@@ -48,7 +48,7 @@ namespace TrackIt.Business.COMInterop
             }
         }
 
-        public Tc.HelpDesk.Solution Solution
+        public Solution Solution
         {
             get
             {
